@@ -75,4 +75,50 @@ public class ServicioImprimirComandaTests : IClassFixture<SqlServer> {
         Assert.False(File.Exists("printers/default.txt"));
         Assert.Equal("4,", Pendientes());
     }
+
+    private static bool Esperar(Func<bool> condicion, int segundos) {
+        for (DateTime fin = DateTime.Now.AddSeconds(segundos); DateTime.Now < fin; System.Threading.Thread.Sleep(500)) {
+            if (condicion()) {
+                return true;
+            }
+        }
+        return condicion();
+    }
+
+    private static void Kill(string signal) {
+        Process.Start("kill", signal + " " + File.ReadAllText("servicio.lock").Trim()).WaitForExit();
+        System.Threading.Thread.Sleep(1000);
+    }
+
+    [Fact]
+    public void BajoMonoServiceImprimeSePausaContinuaYSeDetiene() {
+        if (Directory.Exists("eventlog")) {
+            Directory.Delete("eventlog", true);
+        }
+        Sql("INSERT INTO RestaurantImprimirAPP VALUES (6, 1)",
+            "INSERT INTO RestaurantComandaDetalle VALUES (6, 2, 'Tacos', 'COCINA'), (6, 1, 'Tortas', 'COCINA')");
+        ProcessStartInfo inicio = new ProcessStartInfo("mono-service", "--no-daemon -l:servicio.lock ServicioImprimirComanda.exe") { UseShellExecute = false };
+        inicio.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.GetFullPath("eventlog");
+        Process servicio = Process.Start(inicio);
+        try {
+            Assert.True(Esperar(() => Pendientes() == "", 40));
+            Kill("-USR1");
+            Sql("INSERT INTO RestaurantImprimirAPP VALUES (7, 1)", "INSERT INTO RestaurantComandaDetalle VALUES (7, 1, 'Flan', '')");
+            Assert.False(Esperar(() => Pendientes() == "", 25));
+            Kill("-USR2");
+            Assert.True(Esperar(() => Pendientes() == "", 40));
+            Kill("-TERM");
+            Assert.True(servicio.WaitForExit(30000));
+        }
+        finally {
+            if (!servicio.HasExited) {
+                servicio.Kill();
+            }
+        }
+        Assert.Equal("2\tTacos\n1\tTortas\n", File.ReadAllText("printers/COCINA.txt"));
+        Assert.Equal("1\tFlan\n", File.ReadAllText("printers/default.txt"));
+        string log = string.Concat(Array.ConvertAll(Directory.GetFiles("eventlog/MyNewLog"), File.ReadAllText));
+        Assert.Contains("\n2\0", log);
+        Assert.Contains("\nCOCINA\0", log);
+    }
 }

@@ -51,6 +51,8 @@ namespace ServicioImprimirComanda {
             //
             // Service1
             //
+            this.CanPauseAndContinue = true;
+            this.CanShutdown = true;
             this.ServiceName = "Service1";
             ((System.ComponentModel.ISupportInitialize)(this.eventLog1)).EndInit();
         }
@@ -116,7 +118,7 @@ namespace ServicioImprimirComanda {
             }
         }
 
-        protected void OnPause(string[] args) {
+        protected override void OnPause() {
             this.Alarm.Enabled = false;
             try {
 
@@ -125,7 +127,7 @@ namespace ServicioImprimirComanda {
             }
         }
 
-        protected void OnContinue(string[] args) {
+        protected override void OnContinue() {
             this.Alarm.Enabled = true;
             try {
 
@@ -134,7 +136,7 @@ namespace ServicioImprimirComanda {
             }
         }
 
-        protected void OnShutdown(string[] args) {
+        protected override void OnShutdown() {
             this.Alarm.Enabled = false;
             try {
 
