@@ -95,6 +95,7 @@ public class ServicioImprimirComandaTests : IClassFixture<SqlServer> {
         if (Directory.Exists("eventlog")) {
             Directory.Delete("eventlog", true);
         }
+        File.Delete("servicio.lock");
         Sql("INSERT INTO RestaurantImprimirAPP VALUES (6, 1)",
             "INSERT INTO RestaurantComandaDetalle VALUES (6, 2, 'Tacos', 'COCINA'), (6, 1, 'Tortas', 'COCINA')");
         ProcessStartInfo inicio = new ProcessStartInfo("mono-service", "--no-daemon -l:servicio.lock ServicioImprimirComanda.exe") { UseShellExecute = false };

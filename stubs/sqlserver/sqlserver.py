@@ -48,11 +48,11 @@ def result(names, rows):
     for row in rows:
         out += b'\xd1'
         for value, kind in zip(row, kinds):
-            if kind is str:
-                text = b'' if value is None else str(value).encode('utf-16-le')
-                out += b'\xff\xff' if value is None else struct.pack('<H', len(text)) + text
-            elif value is None:
-                out += b'\x00'
+            if value is None:
+                out += b'\xff\xff' if kind is str else b'\x00'
+            elif kind is str:
+                text = str(value).encode('utf-16-le')
+                out += struct.pack('<H', len(text)) + text
             else:
                 out += b'\x08' + (struct.pack('<q', value) if kind is int else struct.pack('<d', value))
     return out
@@ -104,8 +104,8 @@ def answer(kind, data):
         else:
             names, rows = rpc(data)
     except (sqlite3.Error, KeyError) as error:
-        message = str(error)
-        body = struct.pack('<IBB', 50000, 1, 16) + us_varchar(message) + us_varchar('sqlserver.py', 1) + b'\x00' + b'\x00' * 4
+        # number, state, class 16, message, server, no procedure name, line 0
+        body = struct.pack('<IBB', 50000, 1, 16) + us_varchar(str(error)) + us_varchar('sqlserver.py', 1) + b'\x00' * 5
         return b'\xaa' + struct.pack('<H', len(body)) + body + done(0xfd, 2, 0)
     out = b'' if names is None else result(names, rows)
     count = rows if names is None else len(rows)
