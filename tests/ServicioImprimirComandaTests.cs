@@ -56,24 +56,34 @@ public class ServicioImprimirComandaTests : IClassFixture<SqlServer> {
     public void ImprimeCadaComandaPendienteEnLaImpresoraDeCadaRuta() {
         Sql("INSERT INTO RestaurantImprimirAPP VALUES (1, 1), (2, 1), (3, 0)",
             "INSERT INTO RestaurantComandaDetalle VALUES (1, 2, 'Tacos', 'COCINA'), (1, 1, 'Cerveza', ''), (2, 3, 'Sopa', 'COCINA'), (3, 1, 'Flan', 'COCINA')");
+        for (int comanda = 10; comanda < 60; comanda++) {
+            Sql("INSERT INTO RestaurantImprimirAPP VALUES (" + comanda + ", 1)", "INSERT INTO RestaurantComandaDetalle VALUES (" + comanda + ", 1, 'Cafe', 'BARRA')");
+        }
 
-        new Service1().imprimirComanda();
+        // With many comandas pending, a second tick comes while the first is still printing.
+        Service1 servicio = new Service1();
+        System.Threading.Tasks.Task otro = System.Threading.Tasks.Task.Run(() => servicio.OnTimedEvent(null, null));
+        servicio.OnTimedEvent(null, null);
+        otro.Wait();
 
         Assert.Equal("2\tTacos\n3\tSopa\n", File.ReadAllText("printers/COCINA.txt"));
         Assert.Equal("1\tCerveza\n", File.ReadAllText("printers/default.txt"));
+        Assert.Equal(50, File.ReadAllLines("printers/BARRA.txt").Length);
         Assert.Equal("", Pendientes());
     }
 
     [Fact]
     public void UnaComandaQueFallaQuedaPendiente() {
-        Sql("INSERT INTO RestaurantImprimirAPP VALUES (4, 1), (5, 1)",
-            "INSERT INTO RestaurantComandaDetalle VALUES (4, 1, 'Agua', NULL), (5, 1, 'Pan', 'COCINA')");
+        // The printer BARRA fails: a comanda that printed on another printer before it is not printed again; one that printed nowhere stays pending.
+        Directory.CreateDirectory("printers/BARRA.txt");
+        Sql("INSERT INTO RestaurantImprimirAPP VALUES (4, 1), (5, 1), (6, 1), (7, 1)",
+            "INSERT INTO RestaurantComandaDetalle VALUES (4, 1, 'Agua', NULL), (5, 1, 'Pan', 'COCINA'), (6, 1, 'Cafe', 'BARRA'), (7, 1, 'Flan', 'COCINA'), (7, 1, 'Te', 'BARRA')");
 
         new Service1().imprimirComanda();
 
-        Assert.Equal("1\tPan\n", File.ReadAllText("printers/COCINA.txt"));
+        Assert.Equal("1\tPan\n1\tFlan\n", File.ReadAllText("printers/COCINA.txt"));
         Assert.False(File.Exists("printers/default.txt"));
-        Assert.Equal("4,", Pendientes());
+        Assert.Equal("4,6,", Pendientes());
     }
 
     private static bool Esperar(Func<bool> condicion, int segundos) {

@@ -105,8 +105,17 @@ namespace ServicioImprimirComanda {
             }
         }
 
+        private readonly object _Imprimiendo = new object();
+
         public void OnTimedEvent(object source, ElapsedEventArgs e) {
-            imprimirComanda();
+            if (System.Threading.Monitor.TryEnter(_Imprimiendo)) {
+                try {
+                    imprimirComanda();
+                }
+                finally {
+                    System.Threading.Monitor.Exit(_Imprimiendo);
+                }
+            }
         }
 
         protected override void OnStart(string[] args) {
@@ -169,6 +178,7 @@ namespace ServicioImprimirComanda {
                                 MyCommand.Parameters.AddWithValue("@idComanda", item["idComanda"]);
 
                                 SqlDataReader rs = MyCommand.ExecuteReader();
+                                bool impreso = false;
                                 while (rs.Read()) {
                                     string impresora = (string)rs["RutaImpresion"];
 
@@ -195,7 +205,16 @@ namespace ServicioImprimirComanda {
                                             eventLog1.WriteEntry(impresora);
 
                                         }
-                                        rdoc.PrintToPrinter(1, false, 0, 0);
+                                        try {
+                                            rdoc.PrintToPrinter(1, false, 0, 0);
+                                            impreso = true;
+                                        }
+                                        catch (Exception ex) {
+                                            if (!impreso) {
+                                                throw;
+                                            }
+                                            eventLog1.WriteEntry(ex.Message);
+                                        }
                                         rdoc = null;
                                     }
                                 }
